@@ -7,6 +7,14 @@ using System.Drawing.Imaging;
 
 namespace RotViewer
 {
+    // compressed formats of DDS file, 0 is not DXT
+    enum EGPixelFormat : byte
+    {
+        DXT1 = 1,
+        DXT3 = 3,
+        DXT5 = 5
+    }
+
     class DDSFile
     {
         /*==============Flags Values===============*/

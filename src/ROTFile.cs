@@ -8,6 +8,18 @@ using System.IO;
 
 namespace RotViewer
 {
+    // data types stored in the HEAD chunk of ROT file
+    enum ROTTYPE
+    {
+        TGA = 1024,
+        DXT1 = 1028,
+        DXT5 = 1029,
+        DXT3 = 1030,
+        TGA_L2,
+        TGA_LINX,
+        RLE8
+    }
+
     class ROTFile
     {
         public struct MLVL
