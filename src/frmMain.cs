@@ -74,6 +74,7 @@ namespace RotViewer
             mipidx = 0;
             InitializeComponent();
             label1.Text = "MipMap Level";
+            frmMain_Resize(this, EventArgs.Empty);
         }
         protected override void Dispose(bool disposing)
         {

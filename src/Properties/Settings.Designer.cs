@@ -1,3 +1,4 @@
+using System.CodeDom.Compiler;
 using System.Configuration;
 using System.Runtime.CompilerServices;
 using System.Resources;
