@@ -383,9 +383,6 @@ namespace RotViewer
             {
                 try
                 {
-                    // Disposes the bitmap shown before the new load. If reading fails, the picture
-                    // box keeps a reference to the disposed image.
-                    if (pictureBox1.Image != null) pictureBox1.Image.Dispose();
                     stream = openROTFileDialog.OpenFile();
                     fname = openROTFileDialog.FileName;
                     if (rf.IsROTfile(stream))
@@ -447,7 +444,6 @@ namespace RotViewer
             {
                 try
                 {
-                   if (pictureBox1.Image != null) pictureBox1.Image.Dispose();
                    fname = openROTFileDialog.FileName;
                    this.Text = "HomeWorld ROT File Viewer [" + fname + "]";
                    stream = openROTFileDialog.OpenFile();
@@ -490,7 +486,6 @@ namespace RotViewer
                 try
                 {
 
-                    if (pictureBox1.Image != null) pictureBox1.Image.Dispose();
                     fname = openROTFileDialog.FileName;
                     this.Text = "HomeWorld ROT File Viewer [" + fname + "]";
                     stream = openROTFileDialog.OpenFile();
