@@ -638,8 +638,10 @@ namespace RotViewer
             if (BitMapsList != null)
             {
                // Rotating 180 degrees and then flipping on X gives a vertical flip. This changes
-               // the stored level bitmap in place, so the flip stays when the user moves to
-               // another level and back.
+               // the stored level bitmap, so the flip stays when the user moves to another level
+               // and back. Mono's GDI+ no longer flips a 32bpp ARGB bitmap once it has been drawn,
+               // so the level is flipped in a copy that takes its place.
+               BitMapsList[mipidx] = (Bitmap)BitMapsList[mipidx].Clone();
                BitMapsList[mipidx].RotateFlip( RotateFlipType.Rotate180FlipX);
                 // Assigns the bitmap to the picture box again so the changed pixels are shown.
                 ShowMipMap(mipidx);
@@ -653,6 +655,7 @@ namespace RotViewer
         {
           if (BitMapsList != null)
             {
+                BitMapsList[mipidx] = (Bitmap)BitMapsList[mipidx].Clone();
                 BitMapsList[mipidx].RotateFlip(RotateFlipType.RotateNoneFlipX);
                 ShowMipMap(mipidx);
                 pictureBox1.Refresh();
