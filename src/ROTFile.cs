@@ -265,7 +265,7 @@ namespace RotViewer
                 tga = frmMain.BitmapToByteArray(frmMain.BitMapsList[i]);
                 convertToBGRA(ref tga);
                 frmMain.Flip(out data, ref tga, frmMain.BitMapsList[i].Width, frmMain.BitMapsList[i].Height, 32);
-                Mlvl = new MLVL(1, frmMain.BitMapsList[i].Width, frmMain.BitMapsList[i].Height, ref data);
+                Mlvl = new MLVL(i, frmMain.BitMapsList[i].Width, frmMain.BitMapsList[i].Height, ref data);
                 total += Mlvl.size + 28;
                 Mlvls.Add(Mlvl);
             }

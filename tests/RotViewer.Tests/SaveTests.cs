@@ -52,6 +52,7 @@ namespace RotViewer.Tests
                 Assert.Contains("You image successfully saved !\n" + saved, Ui.Click(f, "btnSaveAs_Click", Save(saved, 1, true)));
                 Ui.Open(f, "button1_Click", saved);
                 Assert.Contains("Contains TGA file", Ui.Get<RichTextBox>(f, "rchText").Text);
+                Assert.Equal(Enumerable.Range(0, frmMain.ImgsList.Count), frmMain.ImgsList.Select(m => (int)m.Num));
                 Assert.Equal(shown, Pixels(f));
             }
         }
