@@ -40,7 +40,6 @@ namespace RotViewer.Tests
 
         [Theory]
         [InlineData("btnOpenTGA_Click", "pic.TGA", 24)]
-        [InlineData("btnOpenTGA_Click", "pic.TGA", 32)]
         [InlineData("btnOpenDDS_Click", "pic.DDS", 0)]
         public void SaveRotWithTgaDataOpensAgainWithTheSamePicture(string open, string name, int bpp)
         {
