@@ -240,8 +240,6 @@ namespace RotViewer
             int imgindex = 0;
             byte[] linebuf = null;
 
-            frmMain.BitMapsList = new List<Bitmap>();
-            frmMain.ImgsList = new List<frmMain.MipImage>();
             frmMain.mi.Width = width;
             frmMain.mi.Height = height;
             frmMain.mi.Num = 1;
@@ -330,6 +328,8 @@ namespace RotViewer
 
                 newBitmap.UnlockBits(bmd);
 
+                frmMain.BitMapsList = new List<Bitmap>();
+                frmMain.ImgsList = new List<frmMain.MipImage>();
                 frmMain.mi.ImageData = new byte[ImageData.Length];
                 frmMain.mi.ImageData = ImageData;
                 frmMain.ImgsList.Add(frmMain.mi);
@@ -427,6 +427,8 @@ namespace RotViewer
 
                 newBitmap.UnlockBits(bmd);
 
+                frmMain.BitMapsList = new List<Bitmap>();
+                frmMain.ImgsList = new List<frmMain.MipImage>();
                 frmMain.mi.ImageData = new byte[ImageData.Length];
                 frmMain.mi.ImageData = ImageData;
                 frmMain.ImgsList.Add(frmMain.mi);

@@ -10,7 +10,7 @@ namespace RotViewer.Tests
     {
         // Answers the save dialog with the path and filter, the ROT data dialog with TGA, DDS
         // or Cancel (tga null), message boxes with OK
-        static Action<Form> Save(string path, int filter, bool? tga)
+        internal static Action<Form> Save(string path, int filter, bool? tga)
         {
             return d =>
             {
