@@ -609,9 +609,11 @@ namespace RotViewer
                                 }
                                 else
                                 {
-                                    rf.SaveToFileAsDDS(saveROTFileDialog.OpenFile());
-                                    MessageBox.Show("You image successfully saved !\n" + saveROTFileDialog.FileName,
-                                    "Information...", MessageBoxButtons.OK, MessageBoxIcon.Asterisk); 
+                                    if (rf.SaveToFileAsDDS(saveROTFileDialog.OpenFile()))
+                                        MessageBox.Show("You image successfully saved !\n" + saveROTFileDialog.FileName,
+                                        "Information...", MessageBoxButtons.OK, MessageBoxIcon.Asterisk); 
+                                    else MessageBox.Show("It is not supported yet!\n", "Warning...",
+                                        MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                                 }
                             }
                         break;

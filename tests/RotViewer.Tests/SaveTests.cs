@@ -67,7 +67,7 @@ namespace RotViewer.Tests
                 int[] shown = Pixels(f);
                 byte[][] levels = frmMain.ImgsList.Select(m => m.ImageData).ToArray();
                 string saved = Files.Write("saved.ROT", null);
-                Ui.Click(f, "btnSaveAs_Click", Save(saved, 1, false));
+                Assert.Contains("You image successfully saved !\n" + saved, Ui.Click(f, "btnSaveAs_Click", Save(saved, 1, false)));
                 Ui.Open(f, "button1_Click", saved);
                 Assert.Contains("Contains DXT5 file", Ui.Get<RichTextBox>(f, "rchText").Text);
                 Assert.Equal(levels, frmMain.ImgsList.Select(m => m.ImageData).ToArray());
@@ -90,7 +90,7 @@ namespace RotViewer.Tests
         }
 
         [Fact]
-        public void CancelWritesNothingAndDdsIsNotSupportedYet()
+        public void CancelWritesNothingAndDdsFromTgaDataIsNotSupportedYet()
         {
             using (frmMain f = Ui.Start())
             {
@@ -100,6 +100,7 @@ namespace RotViewer.Tests
                 Assert.Equal(new[] { "Save image as...", "Save ROT file as..." }, Ui.Click(f, "btnSaveAs_Click", Save(saved, 1, null)));
                 Assert.False(File.Exists(saved));
                 Assert.Contains("It is not supported yet!\n", Ui.Click(f, "btnSaveAs_Click", Save(saved, 2, null)));
+                Assert.Equal(new[] { "Save image as...", "Save ROT file as...", "It is not supported yet!\n" }, Ui.Click(f, "btnSaveAs_Click", Save(saved, 1, false)));
             }
         }
     }
