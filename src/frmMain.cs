@@ -450,7 +450,7 @@ namespace RotViewer
                    Bitmap bmp = tgf.ReadFromFile(stream);
                    if(bmp==null) 
                    { ROTError("Error reading TGA file !!!"); ddsloaded=false;ddstype=0;return;}
-                   pictureBox1.Image  = bmp;
+                   ShowMipMap(mipidx = 0);
                    rchText.Clear();
                    rchText.AppendText("File :" + openROTFileDialog.SafeFileName + "\n");
                    rchText.AppendText(tgf.Coding+"\n");

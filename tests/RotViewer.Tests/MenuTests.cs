@@ -57,6 +57,11 @@ namespace RotViewer.Tests
                 Ui.Click(f, "mipMapLevel00ToolStripMenuItem_Click");
                 Assert.Equal("MipMap Level [0]", Ui.Get<Label>(f, "label1").Text);
                 Assert.Equal(8, Ui.Get<PictureBox>(f, "pictureBox1").Image.Width);
+                // A TGA opened after another level was shown starts at its only level
+                Key(f, Keys.PageDown);
+                Ui.Open(f, "btnOpenTGA_Click", Files.Write("pic.TGA", Files.Tga(24, false)));
+                Assert.Equal("MipMap Level [0]", Ui.Get<Label>(f, "label1").Text);
+                Ui.Click(f, "toolStripMenuItem1_Click");
             }
         }
 
