@@ -202,7 +202,7 @@ namespace RotViewer
             // 
             this.pictureBox1.BackColor = System.Drawing.SystemColors.ButtonFace;
             this.pictureBox1.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Center;
-            this.pictureBox1.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
+            this.pictureBox1.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.pictureBox1.ContextMenuStrip = this.ctxMenu;
             this.pictureBox1.Image = ((System.Drawing.Image)(resources.GetObject("pictureBox1.Image")));
             this.pictureBox1.InitialImage = null;
@@ -740,7 +740,9 @@ namespace RotViewer
             // a valid level.
             if (idx < 0) { mipidx = idx = 0; }
             if (idx > (BitMapsList.Count - 1)) { mipidx = idx = BitMapsList.Count - 1; }
-            pictureBox1.Image = BitMapsList[idx];
+            // Mono's GDI+ draws nothing for a 24bpp bitmap of 32x32 or more that fills the
+            // borderless picture box, so a 32bpp copy of the level is shown.
+            pictureBox1.Image = new Bitmap(BitMapsList[idx]);
             label1.Text = "MipMap Level [" + idx + "]";
         }
 
