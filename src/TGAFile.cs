@@ -229,6 +229,8 @@ namespace RotViewer
 
             TGAHeader ttgaHeader = new TGAHeader();
             ttgaHeader.ReadHeader(_br);
+            //The optional description field follows the header, the pixel data comes after it
+            _br.BaseStream.Position += ttgaHeader.descLen;
 
             width = ttgaHeader.width;
             height = ttgaHeader.height;
@@ -283,6 +285,15 @@ namespace RotViewer
 
             }
 
+            //No other depth is read, the caller reports the file
+            if (newBitmap == null)
+            {
+                return null;
+            }
+
+            //Lines are stored bottom first, unless bit 5 of the attribute byte puts the origin at the top
+            int linestep = (ttgaHeader.attrib & 0x20) != 0 ? linewidth : -linewidth;
+
             if (ttgaHeader.imageType == 2) //Uncompressed Files
             {
 
@@ -293,7 +304,7 @@ namespace RotViewer
 
                 //This will copy the pixel data sorted in the apropiate way
                 // this index points to the beginning of one line
-                imgindex = ((int)height - 1) * linewidth;
+                imgindex = linestep < 0 ? ((int)height - 1) * linewidth : 0;
 
 
                 // read in one line at a time
@@ -318,7 +329,7 @@ namespace RotViewer
                         ImageData[imgindex + j] = linebuf[j];
                     }
                     // advance to next line
-                    imgindex -= linewidth;
+                    imgindex += linestep;
                 }
 
                 Rectangle r = new Rectangle(0, 0, (int)Width, (int)Height);
@@ -345,6 +356,8 @@ namespace RotViewer
                 byte[] pixel;
                 byte count = 0;
                 byte encode = 0;
+                // pixel components of the packet already copied, a packet can go on into the next line
+                int copied = 0;
 
                 pixel = new byte[pixeldepth];
 
@@ -353,7 +366,7 @@ namespace RotViewer
 
                 //This will copy the pixel data sorted in the apropiate way
                 // this index points to the beginning of one line
-                imgindex = ((int)height - 1) * linewidth;
+                imgindex = linestep < 0 ? ((int)height - 1) * linewidth : 0;
 
 
                 // read in one line at a time
@@ -375,23 +388,28 @@ namespace RotViewer
                     // line buffer index
                     int j = 0;
 
-                    int i = 0;
+                    int i = copied;
                     // decode TGA packed line
                     while (j < l)
                     {
-                        // read RLE header byte
-
-                        encode = _br.ReadByte();
-                        // lower 7 bits of header determine count
-                        count = (byte)((encode & 0x7F) + 1);
+                        // read RLE header byte once the last packet is done
+                        if (i >= count * pixeldepth)
+                        {
+                            encode = _br.ReadByte();
+                            // lower 7 bits of header determine count
+                            count = (byte)((encode & 0x7F) + 1);
+                            i = 0;
+                        }
 
                         // RLE encoded
                         if ((encode & 0x80) != 0)
                         {
-                            _br.Read(pixel, 0, pixeldepth);
-                            // copy pixel into buffer
-                            i = 0;
-                            while (i < (count * pixeldepth))
+                            if (i == 0)
+                            {
+                                _br.Read(pixel, 0, pixeldepth);
+                            }
+                            // copy pixel into buffer, up to the end of the line
+                            while (i < (count * pixeldepth) && j < l)
                             {
                                 // copy pixel component (RGB or RGBA)
                                 linebuf[j] = pixel[i % pixeldepth];
@@ -401,8 +419,7 @@ namespace RotViewer
                         }
                         else // raw packed
                         {
-                            i = 0;
-                            while (i < (count * pixeldepth))
+                            while (i < (count * pixeldepth) && j < l)
                             {
                                 _br.Read(pixel, i % pixeldepth, 1);
                                 linebuf[j] = pixel[i % pixeldepth];
@@ -411,12 +428,13 @@ namespace RotViewer
                             }
                         }
                     }
+                    copied = i;
 
                     // process one line
                     Array.Copy(linebuf, 0, ImageData, imgindex, linewidth);
 
                     // advance to next line
-                    imgindex -= linewidth;
+                    imgindex += linestep;
 
                 }
 

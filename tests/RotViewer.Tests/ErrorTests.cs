@@ -20,7 +20,7 @@ namespace RotViewer.Tests
                 new[] { "button1_Click", notrot, "Not a ROT file :" + notrot, Files.Write("pic.ROT", Files.Rot(1024)) },
                 new[] { "button1_Click", badrot, "Incorrect ROT file :" + badrot, Files.Write("pic.ROT", Files.Rot(1028)) },
                 new[] { "btnOpenTGA_Click", Files.Write("pic.TGA", png), "Error reading TGA file !!!", Files.Write("pic.TGA", Files.Tga(24, false)) },
-                new[] { "btnOpenTGA_Click", Files.Write("pic.TGA", Files.Tga(16, false)), null, Files.Write("pic.TGA", Files.Tga(32, true)) },
+                new[] { "btnOpenTGA_Click", Files.Write("pic.TGA", Files.Tga(16, false)), "Error reading TGA file !!!", Files.Write("pic.TGA", Files.Tga(32, true)) },
                 new[] { "btnOpenTGA_Click", Files.Write("pic.TGA", Files.Tga(24, true).Take(40).ToArray()), null, Files.Write("pic.TGA", Files.Tga(24, true)) },
                 new[] { "btnOpenDDS_Click", Files.Write("pic.DDS", png), "Not a DDS File !!!", Files.Write("pic.DDS", Files.Dds(1)) },
                 new[] { "btnOpenDDS_Click", Files.Write("pic.DDS", Encoding.ASCII.GetBytes("DDS 1234")), "Error loading DDS File !!!", Files.Write("pic.DDS", Files.Dds(2)) },
