@@ -162,7 +162,11 @@ namespace RotViewer
             Rectangle r = new Rectangle(0, 0, frmMain.BitMapsList[0].Width, frmMain.BitMapsList[0].Height);
             BitmapData bmd = frmMain.BitMapsList[0].LockBits(r, ImageLockMode.ReadOnly, frmMain.BitMapsList[0].PixelFormat);
             IntPtr bptr = bmd.Scan0;
-            System.Runtime.InteropServices.Marshal.Copy(bptr, imgdata, 0, n);
+            //One line at a time, a line of the bitmap can end with padding
+            for (int y = 0; y < r.Height; y++)
+            {
+                System.Runtime.InteropServices.Marshal.Copy(bptr + y * bmd.Stride, imgdata, y * (n / r.Height), n / r.Height);
+            }
 
             frmMain.BitMapsList[0].UnlockBits(bmd);
 

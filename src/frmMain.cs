@@ -548,9 +548,12 @@ namespace RotViewer
                 System.Drawing.Imaging.BitmapData bitmapData = bm.LockBits(rect,
                     System.Drawing.Imaging.ImageLockMode.ReadWrite, bm.PixelFormat);
                 IntPtr bitmapaddr = bitmapData.Scan0;
-                // Copies a plain width*height*3 bytes from Scan0, so the source rows are taken as
-                // tightly packed with no stride padding.
-                System.Runtime.InteropServices.Marshal.Copy(bitmapaddr, oldpixels, 0, oldpixels.Length);
+                // Copies width*3 bytes of each row from Scan0, leaving out the padding that ends a
+                // row of stride bytes.
+                for (int y = 0; y < bm.Height; y++)
+                {
+                    System.Runtime.InteropServices.Marshal.Copy(bitmapaddr + y * bitmapData.Stride, oldpixels, y * bm.Width * 3, bm.Width * 3);
+                }
                 bm.UnlockBits(bitmapData);
                 int j = 0;
                 // Steps one 3-byte pixel at a time. j advances by 4 so each pixel starts on a

@@ -33,26 +33,27 @@ namespace RotViewer.Tests
             };
         }
 
-        static int[] Pixels(frmMain f)
+        static int[] Pixels(frmMain f, int last = 7)
         {
-            return new[] { Ui.At(f, 0, 0), Ui.At(f, 7, 0), Ui.At(f, 0, 7), Ui.At(f, 7, 7) };
+            return new[] { Ui.At(f, 0, 0), Ui.At(f, last, 0), Ui.At(f, 0, last), Ui.At(f, last, last) };
         }
 
         [Theory]
-        [InlineData("btnOpenTGA_Click", "pic.TGA", 24)]
-        [InlineData("btnOpenDDS_Click", "pic.DDS", 0)]
-        public void SaveRotWithTgaDataOpensAgainWithTheSamePicture(string open, string name, int bpp)
+        [InlineData("btnOpenTGA_Click", "pic.TGA", 6)]
+        [InlineData("btnOpenDDS_Click", "pic.DDS", 8)]
+        public void SaveRotWithTgaDataOpensAgainWithTheSamePicture(string open, string name, int size)
         {
             using (frmMain f = Ui.Start())
             {
-                Ui.Open(f, open, Files.Write(name, bpp == 0 ? Files.Dds(1) : Files.Tga(bpp, true)));
-                int[] shown = Pixels(f);
+                // A 24-bit row of 6 pixels ends with 2 bytes of padding in the bitmap
+                Ui.Open(f, open, Files.Write(name, size == 8 ? Files.Dds(1) : Files.Tga(24, false, size)));
+                int[] shown = Pixels(f, size - 1);
                 string saved = Files.Write("saved.ROT", null);
                 Assert.Contains("You image successfully saved !\n" + saved, Ui.Click(f, "btnSaveAs_Click", Save(saved, 1, true)));
                 Ui.Open(f, "button1_Click", saved);
                 Assert.Contains("Contains TGA file", Ui.Get<RichTextBox>(f, "rchText").Text);
                 Assert.Equal(Enumerable.Range(0, frmMain.ImgsList.Count), frmMain.ImgsList.Select(m => (int)m.Num));
-                Assert.Equal(shown, Pixels(f));
+                Assert.Equal(shown, Pixels(f, size - 1));
             }
         }
 
@@ -75,17 +76,19 @@ namespace RotViewer.Tests
             }
         }
 
-        [Fact]
-        public void SaveTgaOpensAgainWithTheSamePicture()
+        [Theory]
+        [InlineData(32, 8)]
+        [InlineData(24, 6)]
+        public void SaveTgaOpensAgainWithTheSamePicture(int bpp, int size)
         {
             using (frmMain f = Ui.Start())
             {
-                Ui.Open(f, "btnOpenTGA_Click", Files.Write("pic.TGA", Files.Tga(32, false)));
-                int[] shown = Pixels(f);
+                Ui.Open(f, "btnOpenTGA_Click", Files.Write("pic.TGA", Files.Tga(bpp, false, size)));
+                int[] shown = Pixels(f, size - 1);
                 string saved = Files.Write("saved.TGA", null);
                 Ui.Click(f, "btnSaveAs_Click", Save(saved, 3, null));
                 Ui.Open(f, "btnOpenTGA_Click", saved);
-                Assert.Equal(shown, Pixels(f));
+                Assert.Equal(shown, Pixels(f, size - 1));
             }
         }
 
