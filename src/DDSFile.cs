@@ -188,10 +188,6 @@ namespace RotViewer
 
                 while (num > 0)
                 {
-                    if (width == 1 && height == 1)
-                    {
-                        break;
-                    }
                     long a = 0;
                     frmMain.mi.Width = width;
                     frmMain.mi.Height = height;
@@ -214,7 +210,11 @@ namespace RotViewer
                     _br.Read(frmMain.mi.ImageData, 0, (int)a);
                     frmMain.ImgsList.Add(frmMain.mi);
 
-
+                    // the 1x1 level is the last one
+                    if (width == 1 && height == 1)
+                    {
+                        break;
+                    }
                     
                     if (width > 1)
                     {
