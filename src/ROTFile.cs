@@ -175,7 +175,7 @@ namespace RotViewer
                     case (int)ROTTYPE.DXT1: frmMain.ddstype = 1; break;
                     case (int)ROTTYPE.DXT5: frmMain.ddstype = 5; break;
                     case (int)ROTTYPE.DXT3: frmMain.ddstype = 3; break;
-                    default: break;
+                    default: frmMain.ddsloaded = false; frmMain.ddstype = 0; break;
                 }
             }
             else
