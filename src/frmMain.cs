@@ -402,6 +402,8 @@ namespace RotViewer
                 }
                 catch (Exception ex)
                 { ROTError(ex.Message); }
+                finally
+                { if (stream != null) stream.Close(); }
             }
         }
         public static void ROTError(string str)
@@ -422,9 +424,7 @@ namespace RotViewer
             if (rf.MipMapsCount > 1)
             {
                 rchText.AppendText("-- MipMaps info --\n");
-                // Loops to ImgsList.Capacity, not Count. Capacity can be larger than the number of
-                // items, and indexing past Count throws, which the caller's catch then reports.
-                for (int i = 0; i < ImgsList.Capacity; i++)
+                for (int i = 0; i < ImgsList.Count; i++)
                 {
                     rchText.AppendText("MipMap [" + ImgsList[i].Num+ "]" + "\n");
                     rchText.AppendText("Resolution :" + (ImgsList[i].Width).ToString() + "x" +
@@ -472,6 +472,8 @@ namespace RotViewer
                 }
                 catch (Exception ex)
                 { ROTError(ex.Message); }
+                finally
+                { if (stream != null) stream.Close(); }
             }      
         }
 
@@ -518,6 +520,8 @@ namespace RotViewer
                 }
                 catch (Exception ex)
                 { ROTError(ex.Message); ddsloaded = false; }
+                finally
+                { if (stream != null) stream.Close(); }
             }
         }
 
@@ -821,6 +825,8 @@ namespace RotViewer
                 }
                 catch (Exception ex)
                 { ROTError(ex.Message); }
+                finally
+                { if (stream != null) stream.Close(); }
 
             }
         }
