@@ -167,7 +167,7 @@ namespace RotViewer
                 frmMain.ImgsList.Add(frmMain.mi);
             }
 
-            if (type != 1024)
+            if (type != (uint)ROTTYPE.TGA)
             {
                 frmMain.ddsloaded = true;
                 switch (type)
@@ -208,9 +208,9 @@ namespace RotViewer
             _bw.Write(frmMain.BitMapsList[0].Height);
             switch (frmMain.ddstype)
             {
-                case 1: _bw.Write(1028); break;
-                case 3: _bw.Write(1030); break;
-                case 5: _bw.Write(1029); break;
+                case 1: _bw.Write((int)ROTTYPE.DXT1); break;
+                case 3: _bw.Write((int)ROTTYPE.DXT3); break;
+                case 5: _bw.Write((int)ROTTYPE.DXT5); break;
                 default:
                     return false;
             }
@@ -257,7 +257,7 @@ namespace RotViewer
             _bw.Write(chHEAD);
             _bw.Write(frmMain.BitMapsList[0].Width);
             _bw.Write(frmMain.BitMapsList[0].Height);
-            _bw.Write(1024);
+            _bw.Write((int)ROTTYPE.TGA);
             _bw.Write(frmMain.BitMapsList.Count);
             _bw.Write(chFORM);
             for (i = 0; i < frmMain.BitMapsList.Count; i++)
