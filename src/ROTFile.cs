@@ -322,21 +322,21 @@ namespace RotViewer
             {
                 case (int)ROTTYPE.TGA:
                     {
-                        int srcStride, from, to, j3;
+                        int from, to, line;
                         byte[] res;
                         Rectangle rct;
                         for (int i = 0; i < total; i++)
                         {
                             res = new byte[frmMain.ImgsList[i].ImageData.Length];
 
-                            srcStride = frmMain.ImgsList[i].ImageData.Length - (int)frmMain.ImgsList[i].Width * 4;
+                            from = frmMain.ImgsList[i].ImageData.Length - (int)frmMain.ImgsList[i].Width * 4;
 
-                            from = 0;
-                            for (j3 = 0; j3 < frmMain.ImgsList[i].Height; j3++)
+                            to = 0;
+                            for (line = 0; line < frmMain.ImgsList[i].Height; line++)
                             {
-                                Array.Copy(frmMain.ImgsList[i].ImageData, srcStride, res, from, (int)frmMain.ImgsList[i].Width * 4);
-                                from += (int)frmMain.ImgsList[i].Width * 4;
-                                srcStride -= (int)frmMain.ImgsList[i].Width * 4;
+                                Array.Copy(frmMain.ImgsList[i].ImageData, from, res, to, (int)frmMain.ImgsList[i].Width * 4);
+                                to += (int)frmMain.ImgsList[i].Width * 4;
+                                from -= (int)frmMain.ImgsList[i].Width * 4;
                             }
                             convertToBGRA(ref res);
 
