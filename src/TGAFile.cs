@@ -48,21 +48,21 @@ namespace RotViewer
             {
                 _br.BaseStream.Position = 0;
 
-                descLen = (byte)_br.ReadByte();
-                cmapType = (byte)_br.ReadByte();
-                imageType = (byte)_br.ReadByte();
+                descLen = _br.ReadByte();
+                cmapType = _br.ReadByte();
+                imageType = _br.ReadByte();
 
-                cmapStart = (UInt16)_br.ReadUInt16();
-                cmapEntries = (UInt16)_br.ReadUInt16();
-                cmapBits = (byte)_br.ReadByte();
+                cmapStart = _br.ReadUInt16();
+                cmapEntries = _br.ReadUInt16();
+                cmapBits = _br.ReadByte();
 
 
-                xOffset = (UInt16)_br.ReadUInt16();
-                yOffset = (UInt16)_br.ReadUInt16();
-                width = (UInt16)_br.ReadUInt16();
-                height = (UInt16)_br.ReadUInt16();
-                bpp = (byte)_br.ReadByte();
-                attrib = (byte)_br.ReadByte();
+                xOffset = _br.ReadUInt16();
+                yOffset = _br.ReadUInt16();
+                width = _br.ReadUInt16();
+                height = _br.ReadUInt16();
+                bpp = _br.ReadByte();
+                attrib = _br.ReadByte();
             }
             public void WriteHeader(BinaryWriter _bwr)
             {
@@ -119,11 +119,11 @@ namespace RotViewer
 
             /* xOffset      */
             //X-Origen of the image, we use 0
-            ttgaHeader.xOffset = (UInt16)0;
+            ttgaHeader.xOffset = 0;
 
             /* yOffset      */
             //Y-Origen of the image, we use 0
-            ttgaHeader.yOffset = (UInt16)0;
+            ttgaHeader.yOffset = 0;
 
             /* width        */
             //The width of the image, dont worry, the byte order wont affect the result
@@ -345,7 +345,6 @@ namespace RotViewer
 
                 frmMain.BitMapsList = new List<Bitmap>();
                 frmMain.ImgsList = new List<frmMain.MipImage>();
-                frmMain.mi.ImageData = new byte[ImageData.Length];
                 frmMain.mi.ImageData = ImageData;
                 frmMain.ImgsList.Add(frmMain.mi);
                 frmMain.BitMapsList.Add(newBitmap);
@@ -451,7 +450,6 @@ namespace RotViewer
 
                 frmMain.BitMapsList = new List<Bitmap>();
                 frmMain.ImgsList = new List<frmMain.MipImage>();
-                frmMain.mi.ImageData = new byte[ImageData.Length];
                 frmMain.mi.ImageData = ImageData;
                 frmMain.ImgsList.Add(frmMain.mi);
                 frmMain.BitMapsList.Add(newBitmap);
