@@ -244,7 +244,7 @@ namespace RotViewer
 
             int w = _br.ReadInt32();
 
-            if (w != (long)MKFOURCC('D', 'D', 'S', ' '))
+            if (w != MKFOURCC('D', 'D', 'S', ' '))
             {
                 return false;
             }
