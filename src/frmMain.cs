@@ -24,8 +24,8 @@ namespace RotViewer
         private TGAFile tgf = new TGAFile();
         private DDSFile ddsf = new DDSFile();
         private System.Windows.Forms.ContextMenuStrip ctxMenu;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem1;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem2;
+        private System.Windows.Forms.ToolStripMenuItem flipVerticalToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem flipHorizontalToolStripMenuItem;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
         private System.Windows.Forms.ToolStripMenuItem showAlphaChanelToolStripMenuItem;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator2;
@@ -103,8 +103,8 @@ namespace RotViewer
             this.panel1 = new System.Windows.Forms.Panel();
             this.pictureBox1 = new System.Windows.Forms.PictureBox();
             this.ctxMenu = new System.Windows.Forms.ContextMenuStrip(this.components);
-            this.toolStripMenuItem1 = new System.Windows.Forms.ToolStripMenuItem();
-            this.toolStripMenuItem2 = new System.Windows.Forms.ToolStripMenuItem();
+            this.flipVerticalToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.flipHorizontalToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
             this.showAlphaChanelToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.loadFlipedToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -146,7 +146,7 @@ namespace RotViewer
             this.btnOpenROT.Text = "Open ROT file...";
             this.btnOpenROT.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             this.btnOpenROT.UseVisualStyleBackColor = true;
-            this.btnOpenROT.Click += new System.EventHandler(this.button1_Click);
+            this.btnOpenROT.Click += new System.EventHandler(this.btnOpenROT_Click);
             // 
             // openROTFileDialog
             // 
@@ -217,8 +217,8 @@ namespace RotViewer
             // ctxMenu
             // 
             this.ctxMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.toolStripMenuItem1,
-            this.toolStripMenuItem2,
+            this.flipVerticalToolStripMenuItem,
+            this.flipHorizontalToolStripMenuItem,
             this.toolStripSeparator1,
             this.showAlphaChanelToolStripMenuItem,
             this.loadFlipedToolStripMenuItem,
@@ -232,21 +232,21 @@ namespace RotViewer
             this.ctxMenu.Name = "ctxMenu";
             this.ctxMenu.Size = new System.Drawing.Size(208, 242);
             // 
-            // toolStripMenuItem1
+            // flipVerticalToolStripMenuItem
             // 
-            this.toolStripMenuItem1.Image = ((System.Drawing.Image)(resources.GetObject("toolStripMenuItem1.Image")));
-            this.toolStripMenuItem1.Name = "toolStripMenuItem1";
-            this.toolStripMenuItem1.Size = new System.Drawing.Size(207, 22);
-            this.toolStripMenuItem1.Text = "Flip vertical";
-            this.toolStripMenuItem1.Click += new System.EventHandler(this.toolStripMenuItem1_Click);
+            this.flipVerticalToolStripMenuItem.Image = ((System.Drawing.Image)(resources.GetObject("flipVerticalToolStripMenuItem.Image")));
+            this.flipVerticalToolStripMenuItem.Name = "flipVerticalToolStripMenuItem";
+            this.flipVerticalToolStripMenuItem.Size = new System.Drawing.Size(207, 22);
+            this.flipVerticalToolStripMenuItem.Text = "Flip vertical";
+            this.flipVerticalToolStripMenuItem.Click += new System.EventHandler(this.toolStripMenuItem1_Click);
             // 
-            // toolStripMenuItem2
+            // flipHorizontalToolStripMenuItem
             // 
-            this.toolStripMenuItem2.Image = ((System.Drawing.Image)(resources.GetObject("toolStripMenuItem2.Image")));
-            this.toolStripMenuItem2.Name = "toolStripMenuItem2";
-            this.toolStripMenuItem2.Size = new System.Drawing.Size(207, 22);
-            this.toolStripMenuItem2.Text = "Flip horizontal";
-            this.toolStripMenuItem2.Click += new System.EventHandler(this.toolStripMenuItem2_Click);
+            this.flipHorizontalToolStripMenuItem.Image = ((System.Drawing.Image)(resources.GetObject("flipHorizontalToolStripMenuItem.Image")));
+            this.flipHorizontalToolStripMenuItem.Name = "flipHorizontalToolStripMenuItem";
+            this.flipHorizontalToolStripMenuItem.Size = new System.Drawing.Size(207, 22);
+            this.flipHorizontalToolStripMenuItem.Text = "Flip horizontal";
+            this.flipHorizontalToolStripMenuItem.Click += new System.EventHandler(this.toolStripMenuItem2_Click);
             // 
             // toolStripSeparator1
             // 
@@ -372,7 +372,7 @@ namespace RotViewer
         }
         #endregion
 
-        private void button1_Click(object sender, System.EventArgs e)
+        private void btnOpenROT_Click(object sender, System.EventArgs e)
         {
 
             openROTFileDialog.Title = "ROT image open...";

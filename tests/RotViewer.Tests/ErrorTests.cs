@@ -17,8 +17,8 @@ namespace RotViewer.Tests
             // The open dialog, then the message; a null one: the message of the exception the open ends in
             string[][] cases =
             {
-                new[] { "button1_Click", notrot, "Not a ROT file :" + notrot, Files.Write("pic.ROT", Files.Rot(1024)) },
-                new[] { "button1_Click", badrot, "Incorrect ROT file :" + badrot, Files.Write("pic.ROT", Files.Rot(1028)) },
+                new[] { "btnOpenROT_Click", notrot, "Not a ROT file :" + notrot, Files.Write("pic.ROT", Files.Rot(1024)) },
+                new[] { "btnOpenROT_Click", badrot, "Incorrect ROT file :" + badrot, Files.Write("pic.ROT", Files.Rot(1028)) },
                 new[] { "btnOpenTGA_Click", Files.Write("pic.TGA", png), "Error reading TGA file !!!", Files.Write("pic.TGA", Files.Tga(24, false)) },
                 new[] { "btnOpenTGA_Click", Files.Write("pic.TGA", Files.Tga(16, false)), "Error reading TGA file !!!", Files.Write("pic.TGA", Files.Tga(32, true)) },
                 new[] { "btnOpenTGA_Click", Files.Write("pic.TGA", Files.Tga(24, true).Take(40).ToArray()), null, Files.Write("pic.TGA", Files.Tga(24, true)) },

@@ -26,7 +26,7 @@ namespace RotViewer.Tests
             {
                 Assert.Equal(new[] { "You must load image first !" }, Ui.Click(f, "toolStripMenuItem1_Click"));
                 frmMain.usealpha = alpha;
-                Ui.Open(f, "button1_Click", Files.Write("pic.ROT", Files.Rot(1028)));
+                Ui.Open(f, "btnOpenROT_Click", Files.Write("pic.ROT", Files.Rot(1028)));
                 f.Refresh();
                 Assert.Equal(Blue, Ui.At(f, 0, 0));
                 Ui.Click(f, "toolStripMenuItem1_Click");
@@ -44,7 +44,7 @@ namespace RotViewer.Tests
         {
             using (frmMain f = Ui.Start())
             {
-                Ui.Open(f, "button1_Click", Files.Write("pic.ROT", Files.Rot(1029)));
+                Ui.Open(f, "btnOpenROT_Click", Files.Write("pic.ROT", Files.Rot(1029)));
                 Assert.Equal("MipMap Level [0]", Key(f, Keys.PageUp));
                 Assert.Equal("MipMap Level [1]", Key(f, Keys.PageDown));
                 Ui.Click(f, "pageDownNextMipMapToolStripMenuItem_Click");

@@ -50,7 +50,7 @@ namespace RotViewer.Tests
                 int[] shown = Pixels(f, size - 1);
                 string saved = Files.Write("saved.ROT", null);
                 Assert.Contains("You image successfully saved !\n" + saved, Ui.Click(f, "btnSaveAs_Click", Save(saved, 1, true)));
-                Ui.Open(f, "button1_Click", saved);
+                Ui.Open(f, "btnOpenROT_Click", saved);
                 Assert.Contains("Contains TGA file", Ui.Get<RichTextBox>(f, "rchText").Text);
                 Assert.Equal(Enumerable.Range(0, frmMain.ImgsList.Count), frmMain.ImgsList.Select(m => (int)m.Num));
                 Assert.Equal(shown, Pixels(f, size - 1));
@@ -59,17 +59,17 @@ namespace RotViewer.Tests
 
         [Theory]
         [InlineData("btnOpenDDS_Click", "pic.DDS")]
-        [InlineData("button1_Click", "pic.ROT")]
+        [InlineData("btnOpenROT_Click", "pic.ROT")]
         public void SaveRotWithDdsDataKeepsAllLevels(string open, string name)
         {
             using (frmMain f = Ui.Start())
             {
-                Ui.Open(f, open, Files.Write(name, open == "button1_Click" ? Files.Rot(1029) : Files.Dds(4)));
+                Ui.Open(f, open, Files.Write(name, open == "btnOpenROT_Click" ? Files.Rot(1029) : Files.Dds(4)));
                 int[] shown = Pixels(f);
                 byte[][] levels = frmMain.ImgsList.Select(m => m.ImageData).ToArray();
                 string saved = Files.Write("saved.ROT", null);
                 Assert.Contains("You image successfully saved !\n" + saved, Ui.Click(f, "btnSaveAs_Click", Save(saved, 1, false)));
-                Ui.Open(f, "button1_Click", saved);
+                Ui.Open(f, "btnOpenROT_Click", saved);
                 Assert.Contains("Contains DXT5 file", Ui.Get<RichTextBox>(f, "rchText").Text);
                 Assert.Equal(levels, frmMain.ImgsList.Select(m => m.ImageData).ToArray());
                 Assert.Equal(shown, Pixels(f));
