@@ -238,7 +238,7 @@ namespace RotViewer
             this.flipVerticalToolStripMenuItem.Name = "flipVerticalToolStripMenuItem";
             this.flipVerticalToolStripMenuItem.Size = new System.Drawing.Size(207, 22);
             this.flipVerticalToolStripMenuItem.Text = "Flip vertical";
-            this.flipVerticalToolStripMenuItem.Click += new System.EventHandler(this.toolStripMenuItem1_Click);
+            this.flipVerticalToolStripMenuItem.Click += new System.EventHandler(this.flipVerticalToolStripMenuItem_Click);
             // 
             // flipHorizontalToolStripMenuItem
             // 
@@ -246,7 +246,7 @@ namespace RotViewer
             this.flipHorizontalToolStripMenuItem.Name = "flipHorizontalToolStripMenuItem";
             this.flipHorizontalToolStripMenuItem.Size = new System.Drawing.Size(207, 22);
             this.flipHorizontalToolStripMenuItem.Text = "Flip horizontal";
-            this.flipHorizontalToolStripMenuItem.Click += new System.EventHandler(this.toolStripMenuItem2_Click);
+            this.flipHorizontalToolStripMenuItem.Click += new System.EventHandler(this.flipHorizontalToolStripMenuItem_Click);
             // 
             // toolStripSeparator1
             // 
@@ -642,7 +642,7 @@ namespace RotViewer
         }
 
 
-        private void toolStripMenuItem1_Click(object sender, EventArgs e)
+        private void flipVerticalToolStripMenuItem_Click(object sender, EventArgs e)
         {
             if (BitMapsList != null)
             {
@@ -660,7 +660,7 @@ namespace RotViewer
                                     MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
         }
 
-        private void toolStripMenuItem2_Click(object sender, EventArgs e)
+        private void flipHorizontalToolStripMenuItem_Click(object sender, EventArgs e)
         {
           if (BitMapsList != null)
             {

@@ -37,7 +37,7 @@ namespace RotViewer.Tests
                     f.Refresh();
                     // The image menu and a save still act on the picture shown
                     int corner = Ui.At(f, 7, 7);
-                    foreach (string item in new[] { "toolStripMenuItem1_Click", "toolStripMenuItem2_Click", "mipMapLevel00ToolStripMenuItem_Click", "copyToClipboardToolStripMenuItem_Click" })
+                    foreach (string item in new[] { "flipVerticalToolStripMenuItem_Click", "flipHorizontalToolStripMenuItem_Click", "mipMapLevel00ToolStripMenuItem_Click", "copyToClipboardToolStripMenuItem_Click" })
                     {
                         Ui.Click(f, item);
                     }

@@ -24,17 +24,17 @@ namespace RotViewer.Tests
         {
             using (frmMain f = Ui.Start())
             {
-                Assert.Equal(new[] { "You must load image first !" }, Ui.Click(f, "toolStripMenuItem1_Click"));
+                Assert.Equal(new[] { "You must load image first !" }, Ui.Click(f, "flipVerticalToolStripMenuItem_Click"));
                 frmMain.usealpha = alpha;
                 Ui.Open(f, "btnOpenROT_Click", Files.Write("pic.ROT", Files.Rot(1028)));
                 f.Refresh();
                 Assert.Equal(Blue, Ui.At(f, 0, 0));
-                Ui.Click(f, "toolStripMenuItem1_Click");
+                Ui.Click(f, "flipVerticalToolStripMenuItem_Click");
                 Assert.Equal(Red, Ui.At(f, 0, 0));
                 Key(f, Keys.PageDown);
                 Key(f, Keys.PageUp);
                 Assert.Equal(Red, Ui.At(f, 0, 0));
-                Ui.Click(f, "toolStripMenuItem2_Click");
+                Ui.Click(f, "flipHorizontalToolStripMenuItem_Click");
                 Assert.Equal(Green, Ui.At(f, 0, 0));
             }
         }
@@ -61,7 +61,7 @@ namespace RotViewer.Tests
                 Key(f, Keys.PageDown);
                 Ui.Open(f, "btnOpenTGA_Click", Files.Write("pic.TGA", Files.Tga(24, false)));
                 Assert.Equal("MipMap Level [0]", Ui.Get<Label>(f, "label1").Text);
-                Ui.Click(f, "toolStripMenuItem1_Click");
+                Ui.Click(f, "flipVerticalToolStripMenuItem_Click");
             }
         }
 
